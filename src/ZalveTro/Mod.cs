@@ -47,7 +47,7 @@ namespace ZalveTro
                     // The menu world gets only two biomes, split by base height at 0.4.
                     if (__instance.m_world.m_menu)
                     {
-                         if ((double)__instance.GetBaseHeight(wx, wy, true) >= 0.4000000059604645)
+                         if (__instance.GetBaseHeight(wx, wy, true) >= 0.4f)
                          {
                               __result = Heightmap.Biome.Mountain;
                               return false;
