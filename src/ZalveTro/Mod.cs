@@ -66,7 +66,7 @@ namespace ZalveTro
                     // This runs before the ocean test, so even low ground far from (0, 2700) is
                     // AshLands. Example: (0, -10000) is 12700 away, so it is AshLands whenever
                     // angleOffset is under 700.
-                    if (new Vector2(wx, wy + -2700f).magnitude > 12000f + angleOffset)
+                    if (new Vector2(wx, wy - 2700f).magnitude > 12000f + angleOffset)
                     {
                          __result = Heightmap.Biome.AshLands;
                          return false;
